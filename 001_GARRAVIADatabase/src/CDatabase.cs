@@ -94,10 +94,9 @@ namespace GARRAVIA.Database
                 // the driver part.
                 intIndex = p_strConnectionString.ToLower().IndexOf("driver");
                 string strValue = p_strConnectionString.ToLower().Substring(intIndex);
-                // The length is the position of the first ';' in the whole string, so the cut is
-                // only the key=value pair when that part starts at index 0. Example:
-                // "Driver={X};Server=s" gives Provider "Driver={X}".
-                intLength = p_strConnectionString.ToLower().IndexOf(";");
+                // The length is the position of the first ';' within the part that starts at
+                // intIndex. Example: "Server=s;Driver={X};Database=d" gives Provider "Driver={X}".
+                intLength = strValue.IndexOf(";");
                 this.Provider = p_strConnectionString.Substring(intIndex, intLength);
                 this.SQLConnectionstring = p_strConnectionString.Replace(this.Provider + ";", "");
             }
@@ -105,7 +104,7 @@ namespace GARRAVIA.Database
             {
                 intIndex = p_strConnectionString.ToLower().IndexOf("provider");
                 string strValue = p_strConnectionString.ToLower().Substring(intIndex);
-                intLength = p_strConnectionString.ToLower().IndexOf(";");
+                intLength = strValue.IndexOf(";");
                 this.Provider = p_strConnectionString.Substring(intIndex, intLength);
                 this.SQLConnectionstring = p_strConnectionString.Replace(this.Provider + ";", "");
             }

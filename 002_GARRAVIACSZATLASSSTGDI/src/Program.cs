@@ -56,7 +56,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
             catch (Exception ex_0)
             {
                 if (logger != null)
-                    logger.Log(ex_0, ELogLevel.ERROR);
+                    logger.Log(ex_0, ELogLevel.Error);
             }
 
             string strMandantDB = "";
@@ -69,7 +69,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
             catch (Exception ex_1)
             {
                 if (logger != null)
-                    logger.Log(ex_1, ELogLevel.ERROR);
+                    logger.Log(ex_1, ELogLevel.Error);
             }
 
             FbConnectionStringBuilder objConnectionStringBuilder = new FbConnectionStringBuilder();
@@ -107,7 +107,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
                 catch (Exception ex_2)
                 {
                     if (logger != null)
-                        logger.Log(ex_2, ELogLevel.ERROR);
+                        logger.Log(ex_2, ELogLevel.Error);
                 }
             }
 
@@ -134,7 +134,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
             catch (Exception ex_3)
             {
                 if (logger != null)
-                    logger.Log(ex_3, ELogLevel.ERROR);
+                    logger.Log(ex_3, ELogLevel.Error);
             }
             // Export and marking run only when the header query found a row; with zero rows, or a
             // failed query, nothing is exported and the connection is left for process exit to
@@ -172,7 +172,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
                 catch (Exception ex_4)
                 {
                     if (logger != null)
-                        logger.Log(ex_4, ELogLevel.ERROR);
+                        logger.Log(ex_4, ELogLevel.Error);
                 }
                 finally
                 {
