@@ -1,3 +1,6 @@
+// CDatabaseHandler, like the batch program, is initialised by one thread.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GARRAVIA.Tests
 {
     using System;
