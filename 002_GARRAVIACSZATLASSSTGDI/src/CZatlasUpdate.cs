@@ -724,9 +724,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             {
 
-                // The check reads the L_ column, but the value comes from Name1. The same pairing
-                // applies to street, postcode and town below.
-                objCmd.Parameters["@KOPF_Empfaenger_Name"].Value = p_objdtb.Rows[0]["Name1"].ToString();
+                objCmd.Parameters["@KOPF_Empfaenger_Name"].Value = p_objdtb.Rows[0]["L_Name1"].ToString();
 
             }
 
@@ -744,7 +742,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             {
 
-                objCmd.Parameters["@KOPF_Empfaenger_StrasseHNR"].Value = p_objdtb.Rows[0]["Strasse"].ToString();
+                objCmd.Parameters["@KOPF_Empfaenger_StrasseHNR"].Value = p_objdtb.Rows[0]["L_Strasse"].ToString();
 
             }
 
@@ -762,7 +760,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             {
 
-                objCmd.Parameters["@KOPF_Empfaenger_PLZ"].Value = p_objdtb.Rows[0]["PLZ"].ToString();
+                objCmd.Parameters["@KOPF_Empfaenger_PLZ"].Value = p_objdtb.Rows[0]["L_PLZ"].ToString();
 
             }
 
@@ -780,7 +778,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             {
 
-                objCmd.Parameters["@KOPF_Empfaenger_Ort"].Value = p_objdtb.Rows[0]["Ort"].ToString();
+                objCmd.Parameters["@KOPF_Empfaenger_Ort"].Value = p_objdtb.Rows[0]["L_Ort"].ToString();
 
             }
 
