@@ -71,7 +71,11 @@ static class StandIn
                     Send(stream, reply.ToArray());
                 }
             }
-            catch (IOException) { }
+            catch (Exception ex)
+            {
+                // A request it cannot read ends that connection, not the server.
+                Console.Error.WriteLine(ex.Message);
+            }
         }
     }
 
