@@ -95,18 +95,19 @@ namespace GARRAVIA.Database
                 intIndex = p_strConnectionString.ToLower().IndexOf("driver");
                 string strValue = p_strConnectionString.ToLower().Substring(intIndex);
                 // The length is the position of the first ';' within the part that starts at
-                // intIndex. Example: "Server=s;Driver={X};Database=d" gives Provider "Driver={X}".
-                intLength = strValue.IndexOf(";");
+                // intIndex, or the rest of the string when no ';' follows. Example:
+                // "Server=s;Driver={X};Database=d" gives Provider "Driver={X}".
+                intLength = (strValue + ";").IndexOf(";");
                 this.Provider = p_strConnectionString.Substring(intIndex, intLength);
-                this.SQLConnectionstring = p_strConnectionString.Replace(this.Provider + ";", "");
+                this.SQLConnectionstring = p_strConnectionString.Remove(intIndex, Math.Min(intLength + 1, strValue.Length));
             }
             else if (p_strConnectionString.ToLower().Contains("provider"))
             {
                 intIndex = p_strConnectionString.ToLower().IndexOf("provider");
                 string strValue = p_strConnectionString.ToLower().Substring(intIndex);
-                intLength = strValue.IndexOf(";");
+                intLength = (strValue + ";").IndexOf(";");
                 this.Provider = p_strConnectionString.Substring(intIndex, intLength);
-                this.SQLConnectionstring = p_strConnectionString.Replace(this.Provider + ";", "");
+                this.SQLConnectionstring = p_strConnectionString.Remove(intIndex, Math.Min(intLength + 1, strValue.Length));
             }
             else
             {
@@ -640,9 +641,12 @@ namespace GARRAVIA.Database
             {
                 throw ex;
             }
-
-            // close connection
-            p_objSQLCommand.Connection.Close();
+            finally
+            {
+                // close connection, also when the command throws
+                if (p_objSQLCommand.Connection != null)
+                    p_objSQLCommand.Connection.Close();
+            }
 
             return booResult;
         }
@@ -686,8 +690,6 @@ namespace GARRAVIA.Database
                         if (this.ConnectDB())
                         {
                             bool bolResult = this.UpdateOdbc(objCDataset);
-                            // On an exception CloseDB is skipped here, leaving the connection open
-                            // until the next call or Dispose.
                             this.CloseDB();
                             return bolResult;
                         }
@@ -712,6 +714,11 @@ namespace GARRAVIA.Database
 
                 throw ex;
             }
+            finally
+            {
+                // An exception skips the CloseDB calls above; the connection is closed here.
+                this.CloseDB();
+            }
             return false;
         }
 
@@ -731,9 +738,11 @@ namespace GARRAVIA.Database
                 objOdbcCommandBuilder.ConflictOption = ConflictOption.OverwriteChanges;
                 objOdbcCommandBuilder.SetAllValues = false;
                 objOdbcDataAdapter.AcceptChangesDuringUpdate = true;
-                // Fill runs before Update against the same SQLString; rows already in the dataset
-                // are refreshed by primary key, and new rows from the database are added.
-                objOdbcDataAdapter.Fill(p_objCDataset);
+                // Only a dataset with no table yet is filled first; one from ExecuteQuery already
+                // holds its rows and the caller's edits, which a second Fill would duplicate or
+                // overwrite.
+                if (p_objCDataset.Tables.Count == 0)
+                    objOdbcDataAdapter.Fill(p_objCDataset);
                 // Rows becomes the count written back; AcceptChangesDuringUpdate marks each
                 // written row unchanged.
                 m_intRows = objOdbcDataAdapter.Update(p_objCDataset);
@@ -763,7 +772,8 @@ namespace GARRAVIA.Database
                 objOdbcCommandBuilder.ConflictOption = ConflictOption.OverwriteChanges;
                 objOdbcCommandBuilder.SetAllValues = false;
                 objOdbcDataAdapter.AcceptChangesDuringUpdate = true;
-                objOdbcDataAdapter.Fill(p_objCDataset);
+                if (p_objCDataset.Tables.Count == 0)
+                    objOdbcDataAdapter.Fill(p_objCDataset);
                 m_intRows = objOdbcDataAdapter.Update(p_objCDataset);
                 return true;
             }
@@ -833,6 +843,11 @@ namespace GARRAVIA.Database
                 }
 
                 throw ex;
+            }
+            finally
+            {
+                // An exception skips the CloseDB calls above; the connection is closed here.
+                this.CloseDB();
             }
 
             return false;
@@ -1004,6 +1019,15 @@ namespace GARRAVIA.Database
                         // The date text follows the current culture, so the server must read it in
                         // the same format; CONVERT is SQL Server syntax.
                         strColumValue = "CONVERT(datetime, '" + strColumValue + "')";
+                        break;
+                    case "system.dbnull":
+                        strColumValue = "NULL";
+                        break;
+                    case "system.boolean":
+                        strColumValue = (bool)p_objValue ? "1" : "0";
+                        break;
+                    case "system.guid":
+                        strColumValue = "'" + p_objValue.ToString() + "'";
                         break;
                 }
             }

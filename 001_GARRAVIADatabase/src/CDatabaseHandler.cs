@@ -11,8 +11,10 @@ namespace GARRAVIA.Database
     /// </summary>
     public class CDatabaseHandler
     {
-        private static bool s_blnIsInit = false;
+        private static volatile bool s_blnIsInit = false;
         private static Dictionary<string, CDatabase> Databases = null;
+        // Init runs under this lock, so a second thread waits for the first to finish the map.
+        private static readonly object s_objInitLock = new object();
 
         private static bool IsInit
         {
@@ -51,6 +53,7 @@ namespace GARRAVIA.Database
         public static bool Init()
         {
             bool bolResult = false;
+            lock (s_objInitLock)
             try
             {
                 // check if already initialized

@@ -2,9 +2,11 @@ namespace GARRAVIA.Tests
 {
     using System;
     using System.Collections;
+    using System.Data;
     using System.Data.Odbc;
     using System.Globalization;
     using System.IO;
+    using System.Linq;
     using System.Threading;
     using GARRAVIA.Database;
     using GARRAVIA.Log;
@@ -65,10 +67,12 @@ namespace GARRAVIA.Tests
             m_objDB.ExecuteQuery("SELECT * FROM T_UPDATE");
             CDataSet objSet = m_objDB.ResultSet;
             objSet.Tables[0].Rows[1]["NAME"] = "changed";
+            objSet.Tables[0].Rows.Add(3, "added");
 
             Assert.True(m_objDB.Update(objSet));
-            m_objDB.ExecuteQuery("SELECT NAME FROM T_UPDATE WHERE ID = 2");
-            Assert.Equal("changed", m_objDB.ResultSet.Tables[0].Rows[0]["NAME"]);
+            Assert.Equal(3, objSet.Tables[0].Rows.Count);
+            m_objDB.ExecuteQuery("SELECT NAME FROM T_UPDATE ORDER BY ID");
+            Assert.Equal(new object[] { "a", "changed", "added" }, m_objDB.ResultSet.Tables[0].Rows.Cast<DataRow>().Select(r => r["NAME"]));
         }
 
         [Fact]
@@ -104,6 +108,7 @@ namespace GARRAVIA.Tests
         public void ConnectionStringSplitsTheDriverPartWhereverItStands()
         {
             Assert.Equal("Driver={FreeTDS};Server=s;Database=x", new CDatabase("Server=s;Driver={FreeTDS};Database=x", EDBType.ODBC).Connection);
+            Assert.Equal("Driver={FreeTDS};Server=s;", new CDatabase("Server=s;Driver={FreeTDS}", EDBType.ODBC).Connection);
         }
 
         [Fact]
