@@ -75,7 +75,7 @@ CREATE TABLE ZATLAS_ExpDatWare (
     IDENT_KundenNummer varchar(50),
     IDENT_Mandantennummer varchar(50),
     IDENT_ReferenzVorsystem_Kopf varchar(50) NOT NULL,
-    IDENT_ReferenzVorsystem_Ware varchar(50) NOT NULL,
+    IDENT_ReferenzVorsystem_Ware varchar(50) NOT NULL PRIMARY KEY,
     WARE_Positionsnummer numeric(10,0),
     WARE_Warennummer_KN8 varchar(50),
     WARE_Warennummer_TARIC varchar(50),

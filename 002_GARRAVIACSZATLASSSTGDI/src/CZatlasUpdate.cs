@@ -309,7 +309,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             //Zeitpunkt der Anmeldung
 
-            objCmd.Parameters.Add("@KOPF_ZeitpunktAnmeldung", DbType.VarNumeric);
+            objCmd.Parameters.Add("@KOPF_ZeitpunktAnmeldung", SqlDbType.Decimal);
 
 
 
@@ -327,13 +327,13 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             //Antrag auf Erstattung
 
-            objCmd.Parameters.Add("@KOPF_AntragAufErstattung", DbType.VarNumeric);
+            objCmd.Parameters.Add("@KOPF_AntragAufErstattung", SqlDbType.Decimal);
 
 
 
             //Gesamtrohmasse
 
-            objCmd.Parameters.Add("@KOPF_GesamtRohmasse", DbType.VarNumeric);
+            objCmd.Parameters.Add("@KOPF_GesamtRohmasse", SqlDbType.Decimal);
 
 
 
@@ -345,25 +345,25 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             //Anzahl der Positionen
 
-            objCmd.Parameters.Add("@KOPF_AnzahlPositionen", DbType.VarNumeric);
+            objCmd.Parameters.Add("@KOPF_AnzahlPositionen", SqlDbType.Decimal);
 
 
 
             //Befoerderungsmittel Inland Verkehrszweig
 
-            objCmd.Parameters.Add("@KOPF_Befoerderungsmittel_Inland_Verkehrszweig", DbType.VarNumeric);
+            objCmd.Parameters.Add("@KOPF_Befoerderungsmittel_Inland_Verkehrszweig", SqlDbType.Decimal);
 
 
 
             //Befoerderungsmittel Grenze Verkehrszweig
 
-            objCmd.Parameters.Add("@KOPF_Befoerderungsmittel_Grenze_Verkehrszweig", DbType.VarNumeric);
+            objCmd.Parameters.Add("@KOPF_Befoerderungsmittel_Grenze_Verkehrszweig", SqlDbType.Decimal);
 
 
 
             //Befoerderungsmittel Grenze Art
 
-            objCmd.Parameters.Add("@KOPF_Befoerderungsmittel_Grenze_Art", DbType.VarNumeric);
+            objCmd.Parameters.Add("@KOPF_Befoerderungsmittel_Grenze_Art", SqlDbType.Decimal);
 
 
 
@@ -381,13 +381,13 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             //GV_Art
 
-            objCmd.Parameters.Add("@KOPF_GV_Art", DbType.VarNumeric);
+            objCmd.Parameters.Add("@KOPF_GV_Art", SqlDbType.Decimal);
 
 
 
             //GV_Rechnungspreis
 
-            objCmd.Parameters.Add("@KOPF_GV_Rechnungspreis", DbType.VarNumeric);
+            objCmd.Parameters.Add("@KOPF_GV_Rechnungspreis", SqlDbType.Decimal);
 
 
 
@@ -429,7 +429,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             //Anmelder_DtZollnummer
 
-            objCmd.Parameters.Add("@KOPF_Anmelder_DtZollnummer", DbType.VarNumeric);
+            objCmd.Parameters.Add("@KOPF_Anmelder_DtZollnummer", SqlDbType.Decimal);
 
 
 
@@ -490,7 +490,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
 
 
-            DateTime nowdate = DateTime.Now;
+            DateTime nowdate = nowDateTime;
 
             int intDay = nowdate.Day;
 
@@ -506,7 +506,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
 
 
-            DateTime nowtime = DateTime.Now;
+            DateTime nowtime = nowDateTime;
 
             int intStd = nowtime.Hour;
 
@@ -526,7 +526,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
 
 
-            DateTime nowMin = DateTime.Now;
+            DateTime nowMin = nowDateTime;
 
             int intMin = nowMin.Minute;
 
@@ -597,10 +597,9 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
 
 
-            // The year is read again from the clock and put in front of the padded month, day,
-            // hour and minute. The value is passed as a string even though the parameter was
-            // declared numeric.
-            objCmd.Parameters["@KOPF_ZeitpunktAnmeldung"].Value = System.DateTime.Now.Year.ToString() + strMonat + strTag + strStunden + strMinuten;
+            // The year of the same clock read is put in front of the padded month, day, hour and
+            // minute. The string is converted to the numeric parameter type when it is sent.
+            objCmd.Parameters["@KOPF_ZeitpunktAnmeldung"].Value = nowDateTime.Year.ToString() + strMonat + strTag + strStunden + strMinuten;
 
 
 
@@ -972,7 +971,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             // The delete removes all existing goods rows of this order, so a repeated transfer
             // rewrites the positions instead of duplicating them. If the delete fails, the error
-            // is only logged and the inserts below still run.
+            // is logged and the method returns false before any insert.
             try
 
             {
@@ -992,6 +991,8 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
                     this.m_objLogger.Log(objException, ELogLevel.Error);
 
                 }
+
+                return false;
 
             }
 
@@ -1017,7 +1018,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             objCmd.Parameters.Add("@IDENT_ReferenzVorsystem_Ware", SqlDbType.VarChar);
 
-            objCmd.Parameters.Add("@WARE_Positionsnummer", DbType.VarNumeric);
+            objCmd.Parameters.Add("@WARE_Positionsnummer", SqlDbType.Decimal);
 
             objCmd.Parameters.Add("@WARE_Warennummer_KN8", SqlDbType.VarChar);
 
@@ -1037,19 +1038,19 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             objCmd.Parameters.Add("@WARE_Ursprungsbundesland", SqlDbType.VarChar);
 
-            objCmd.Parameters.Add("@WARE_Eigenmasse", DbType.VarNumeric);
+            objCmd.Parameters.Add("@WARE_Eigenmasse", SqlDbType.Decimal);
 
-            objCmd.Parameters.Add("@WARE_Rohmasse", DbType.VarNumeric);
+            objCmd.Parameters.Add("@WARE_Rohmasse", SqlDbType.Decimal);
 
-            objCmd.Parameters.Add("@VERFAHREN_Angemeldetes", DbType.VarNumeric);
+            objCmd.Parameters.Add("@VERFAHREN_Angemeldetes", SqlDbType.Decimal);
 
             objCmd.Parameters.Add("@VERFAHREN_Vorangegangenes", SqlDbType.VarChar);
 
             objCmd.Parameters.Add("@VERFAHREN_Weiteres", SqlDbType.VarChar);
 
-            objCmd.Parameters.Add("@AUSSENHANDELSSTATISKTIK_Menge", DbType.VarNumeric);
+            objCmd.Parameters.Add("@AUSSENHANDELSSTATISKTIK_Menge", SqlDbType.Decimal);
 
-            objCmd.Parameters.Add("@AUSSENHANDELSSTATISKTIK_Wert", DbType.VarNumeric);
+            objCmd.Parameters.Add("@AUSSENHANDELSSTATISKTIK_Wert", SqlDbType.Decimal);
 
             objCmd.Parameters.Add("@VORPAPIERE_Typ", SqlDbType.VarChar);
 
@@ -1155,13 +1156,12 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
                 // 5. Zeile SQL
 
-                if (p_objdtb.Rows[i]["Gewicht"] != null)
+                if (p_objdtb.Rows[i]["Gewicht"] != System.DBNull.Value)
 
                 {
 
                     // The weights, quantity and value are passed as strings into numeric
-                    // parameters. The database has to be able to convert them in the culture
-                    // format that ToString produces.
+                    // parameters, which convert them back in the same culture that ToString used.
                     objCmd.Parameters["@WARE_Eigenmasse"].Value = p_objdtb.Rows[i]["Gewicht"].ToString();
 
                 }
@@ -1176,7 +1176,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
 
 
-                if (p_objdtb.Rows[i]["IsWarenGew"] != null)
+                if (p_objdtb.Rows[i]["IsWarenGew"] != System.DBNull.Value)
 
                 {
 
@@ -1210,7 +1210,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
                 // 8. Zeile
 
-                if (p_objdtb.Rows[i]["Menge"] != null)
+                if (p_objdtb.Rows[i]["Menge"] != System.DBNull.Value)
 
                 {
 
@@ -1228,7 +1228,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
 
 
-                if (p_objdtb.Rows[i]["Gesamt"] != null)
+                if (p_objdtb.Rows[i]["Gesamt"] != System.DBNull.Value)
 
                 {
 
@@ -1274,10 +1274,10 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
                         this.m_objDB.ExecuteNonQuery(objCmd);
 
-                        // The method result only reflects the insert of the last position. An
-                        // earlier failure is lost when a later insert succeeds, and the result
-                        // stays false when there is no database.
-                        ablnbReturn = true;
+                        // The method result is true only when every position was inserted; an
+                        // earlier failure is kept, and the result stays false when there is no
+                        // database.
+                        ablnbReturn = (i == 0) || ablnbReturn;
 
                     }
 

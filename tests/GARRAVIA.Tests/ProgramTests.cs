@@ -110,6 +110,49 @@ namespace GARRAVIA.Tests
         }
 
         [Fact]
+        public void AGoodsRowWithoutWeightQuantityOrValueGetsNull()
+        {
+            string strPath = CreateGdiDatabase();
+            MasterData(strPath);
+            using (var objConnection = new FbConnection(Gdi("gdi.fdb")))
+            {
+                objConnection.Open();
+                new FbCommand("INSERT INTO BELEGPOS (BELEGTYP, BELEGART, BELEGNR, POSNR, ISWARENNR, TEXT) VALUES ('R', 'A', 1001, 30, '49019900', 'Handbuch')", objConnection).ExecuteNonQuery();
+            }
+
+            Run("1001", strPath);
+
+            DataRow objWare = Zatlas("SELECT * FROM ZATLAS_ExpDatWare WHERE IDENT_ReferenzVorsystem_Ware = 'RA100130'").Rows[0];
+            Assert.Equal(new object[] { DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value }, new[] { "WARE_Eigenmasse", "WARE_Rohmasse", "AUSSENHANDELSSTATISKTIK_Menge", "AUSSENHANDELSSTATISKTIK_Wert" }.Select(c => objWare[c]));
+        }
+
+        [Fact]
+        public void GoodsAreFalseWhenAnEarlierPositionFails()
+        {
+            MasterData("");
+            m_objZatlas.ExecuteNonQuery("DELETE FROM ZATLAS_ExpDatWare WHERE IDENT_ReferenzVorsystem_Ware = 'RA100110'");
+            // Document R A 100, position 110, already holds the key of position 10 of R A 1001.
+            m_objZatlas.ExecuteNonQuery("INSERT INTO ZATLAS_ExpDatWare (IDENT_ReferenzVorsystem_Kopf, IDENT_ReferenzVorsystem_Ware) VALUES ('RA100', 'RA100110')");
+            var objPositions = new DataTable();
+            foreach (string strColumn in new[] { "BelegTyp", "BelegArt", "BelegNr", "PosNr", "IsWarenNr", "text", "Gewicht", "IsWarenGew", "Menge", "Gesamt" })
+            {
+                objPositions.Columns.Add(strColumn);
+            }
+            objPositions.Rows.Add("R", "A", "1001", "10", "84713000", "Notebook", "8", "8.5", "4", "800");
+            objPositions.Rows.Add("R", "A", "1001", "20", "84716060", "Tastatur", "3.5", "4", "10", "390.5");
+
+            try
+            {
+                Assert.False(new GARRAVIA.CS.ZATLAS.SST.GDI.CZatlasUpdate().UpdateExpDatWare(objPositions, m_strMandant));
+                Assert.Equal(1, Zatlas("SELECT * FROM ZATLAS_ExpDatWare WHERE IDENT_ReferenzVorsystem_Kopf = 'RA1001'").Rows.Count);
+            }
+            finally
+            {
+                m_objZatlas.ExecuteNonQuery("DELETE FROM ZATLAS_ExpDatWare WHERE IDENT_ReferenzVorsystem_Kopf = 'RA100'");
+            }
+        }
+
+        [Fact]
         public void AnUnknownDocumentWritesAndMarksNothing()
         {
             string strPath = CreateGdiDatabase();
