@@ -13,7 +13,7 @@ trap 'kill $pid' EXIT
 echo "CREATE DATABASE '127.0.0.1:$dir/gdi.fdb' USER 'SYSDBA' PASSWORD '$ISC_PASSWORD';" | isql-fb -q
 isql-fb -q -user SYSDBA -password "$ISC_PASSWORD" -i stubs/gdi.sql 127.0.0.1:$dir/gdi.fdb
 
-mono 002_GARRAVIACSZATLASSSTGDI/bin/Debug/net48/GARRAVIA.CS.ZATLAS.SST.GDI.exe GDI01 R A 1001 "$ISC_PASSWORD" SYSDBA $dir/gdi.fdb 3050 127.0.0.1
+mono GARRAVIA.CS.ZATLAS.SST.GDI/bin/Debug/net48/GARRAVIA.CS.ZATLAS.SST.GDI.exe GDI01 R A 1001 "$ISC_PASSWORD" SYSDBA $dir/gdi.fdb 3050 127.0.0.1
 
 sqlite3 -header -column $dir/zatlas.sqlite \
     "SELECT IDENT_ReferenzVorsystem_Kopf, KOPF_AnzahlPositionen, KOPF_GesamtRohmasse, KOPF_GV_Rechnungspreis, KOPF_Empfaenger_Name, KOPF_Empfaenger_Ort, KOPF_Empfaenger_Land FROM ZATLAS_ExpDatKopf" \

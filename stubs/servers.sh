@@ -12,7 +12,7 @@ if ! listens 3050; then
     su -s /bin/sh firebird -c '/usr/sbin/fbguard -daemon -forever'
 fi
 rm -f "$1"
-dotnet stubs/SqlServerStandIn/bin/Debug/net10.0/SqlServerStandIn.dll "$1" 002_GARRAVIACSZATLASSSTGDI/sql/zatlas.sql "${@:2}" >"$1.log" 2>&1 &
+dotnet stubs/SqlServerStandIn/bin/Debug/net10.0/SqlServerStandIn.dll "$1" GARRAVIA.CS.ZATLAS.SST.GDI/sql/zatlas.sql "${@:2}" >"$1.log" 2>&1 &
 echo $!
 for i in $(seq 100); do
     if listens 1433 && listens 3050; then exit 0; fi
