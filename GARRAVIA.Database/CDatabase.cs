@@ -390,11 +390,11 @@ namespace GARRAVIA.Database
             try
             {
                 // execute
-                OleDbCommand objOdbcCommand = new OleDbCommand(p_strSql, m_objOleDBConnection);
-                OleDbDataAdapter objOdbcDataAdapter = new OleDbDataAdapter(objOdbcCommand);
+                OleDbCommand objOleDbCommand = new OleDbCommand(p_strSql, m_objOleDBConnection);
+                OleDbDataAdapter objOleDbDataAdapter = new OleDbDataAdapter(objOleDbCommand);
                 CDataSet objCDataset = new CDataSet();
                 objCDataset.SQLString = p_strSql;
-                m_intRows = objOdbcDataAdapter.Fill(objCDataset);
+                m_intRows = objOleDbDataAdapter.Fill(objCDataset);
                 m_objCDataset = objCDataset;
                 booResult = true;
             }
@@ -591,8 +591,8 @@ namespace GARRAVIA.Database
             try
             {
                 // execute
-                OleDbCommand objOdbcCommand = new OleDbCommand(p_strSql, m_objOleDBConnection);
-                m_intRows = objOdbcCommand.ExecuteNonQuery();
+                OleDbCommand objOleDbCommand = new OleDbCommand(p_strSql, m_objOleDBConnection);
+                m_intRows = objOleDbCommand.ExecuteNonQuery();
                 booResult = true;
 
             }
@@ -619,12 +619,11 @@ namespace GARRAVIA.Database
             try
             {
                 // connect
-                SqlDataAdapter objSQLAdapter = new SqlDataAdapter();
                 SqlConnection objSQLConnection = new SqlConnection(SQLConnectionstring);
                 p_objSQLCommand.Connection = objSQLConnection;
 
                 // open connection if needed
-                if (!Convert.ToBoolean(p_objSQLCommand.Connection.State))
+                if (p_objSQLCommand.Connection.State == ConnectionState.Closed)
                 {
                     p_objSQLCommand.Connection.Open();
                 }
@@ -766,15 +765,15 @@ namespace GARRAVIA.Database
             try
             {
                 // execute													
-                OleDbCommand objOdbcCommand = new OleDbCommand(p_objCDataset.SQLString, m_objOleDBConnection);
-                OleDbDataAdapter objOdbcDataAdapter = new OleDbDataAdapter(objOdbcCommand);
-                OleDbCommandBuilder objOdbcCommandBuilder = new OleDbCommandBuilder(objOdbcDataAdapter);
-                objOdbcCommandBuilder.ConflictOption = ConflictOption.OverwriteChanges;
-                objOdbcCommandBuilder.SetAllValues = false;
-                objOdbcDataAdapter.AcceptChangesDuringUpdate = true;
+                OleDbCommand objOleDbCommand = new OleDbCommand(p_objCDataset.SQLString, m_objOleDBConnection);
+                OleDbDataAdapter objOleDbDataAdapter = new OleDbDataAdapter(objOleDbCommand);
+                OleDbCommandBuilder objOleDbCommandBuilder = new OleDbCommandBuilder(objOleDbDataAdapter);
+                objOleDbCommandBuilder.ConflictOption = ConflictOption.OverwriteChanges;
+                objOleDbCommandBuilder.SetAllValues = false;
+                objOleDbDataAdapter.AcceptChangesDuringUpdate = true;
                 if (p_objCDataset.Tables.Count == 0)
-                    objOdbcDataAdapter.Fill(p_objCDataset);
-                m_intRows = objOdbcDataAdapter.Update(p_objCDataset);
+                    objOleDbDataAdapter.Fill(p_objCDataset);
+                m_intRows = objOleDbDataAdapter.Update(p_objCDataset);
                 return true;
             }
             catch (OleDbException ex)
@@ -920,20 +919,20 @@ namespace GARRAVIA.Database
 
             try
             {
-                OleDbCommand objOdbcCommand;
+                OleDbCommand objOleDbCommand;
                 string strSql = (String)p_arrSql[0];
-                objOdbcCommand = new OleDbCommand(strSql, m_objOleDBConnection);
+                objOleDbCommand = new OleDbCommand(strSql, m_objOleDBConnection);
 
                 // start transaction
                 objTransaction = m_objOleDBConnection.BeginTransaction(IsolationLevel.ReadCommitted);
-                objOdbcCommand.Transaction = objTransaction;
-                objOdbcCommand.ExecuteNonQuery();
+                objOleDbCommand.Transaction = objTransaction;
+                objOleDbCommand.ExecuteNonQuery();
 
                 // execute commands
                 for (Int16 i = 1; i < p_arrSql.Count; i++)
                 {
-                    objOdbcCommand.CommandText = (String)p_arrSql[i];
-                    objOdbcCommand.ExecuteNonQuery();
+                    objOleDbCommand.CommandText = (String)p_arrSql[i];
+                    objOleDbCommand.ExecuteNonQuery();
                 }
 
                 // transaction commit               	
