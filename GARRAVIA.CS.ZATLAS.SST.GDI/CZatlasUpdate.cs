@@ -71,7 +71,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
         // Selektion der Import-Stammdaten
 
-        public DataTable SelectDRformStammdatenByMandant(string p_strmandant)
+        public DataTable SelectDRfromStammdatenByMandant(string p_strmandant)
 
         {
 
@@ -97,8 +97,8 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
                     this.m_objDB.ExecuteQuery(strSQL);
 
-                    // The result set is cast to a DataSet, and only its first table is used.
-                    objdtb = ((DataSet)this.m_objDB.ResultSet).Tables[0];
+                    // Only the first table of the result set is used.
+                    objdtb = this.m_objDB.ResultSet.Tables[0];
 
 
 
@@ -128,7 +128,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
         // Selektion der GDI Stammdaten
 
-        public DataTable SelectDRformGDIStammdatenByMandant(string p_strmandant)
+        public DataTable SelectDRfromGDIStammdatenByMandant(string p_strmandant)
 
         {
 
@@ -149,7 +149,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
                     this.m_objDB.ExecuteQuery(strSQL);
 
-                    objdtb = ((DataSet)this.m_objDB.ResultSet).Tables[0];
+                    objdtb = this.m_objDB.ResultSet.Tables[0];
 
 
 
@@ -191,12 +191,12 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             // ermitteln der Werte aus den Stammdaten
 
-            DataTable objdtbStammdatenFMS = SelectDRformStammdatenByMandant(p_strMandant);
+            DataTable objdtbStammdatenFMS = SelectDRfromStammdatenByMandant(p_strMandant);
 
             // Both master data tables are indexed at Rows[0] below, outside any try block. If no
             // row exists for the client, or a select returned null, this method throws instead of
             // returning false.
-            DataTable objdtbStammdatenGDI = SelectDRformGDIStammdatenByMandant(p_strMandant);
+            DataTable objdtbStammdatenGDI = SelectDRfromGDIStammdatenByMandant(p_strMandant);
 
 
 
@@ -470,9 +470,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             DateTime nowDateTime = DateTime.Now;
 
-            int intMonth = nowDateTime.Month;
-
-            strMonat = intMonth.ToString();
+            strMonat = nowDateTime.Month.ToString();
 
             // ToString on a value from 1 to 59 gives one or two characters, so a single check is
             // enough.
@@ -490,11 +488,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
 
 
-            DateTime nowdate = nowDateTime;
-
-            int intDay = nowdate.Day;
-
-            strTag = intDay.ToString();
+            strTag = nowDateTime.Day.ToString();
 
             if (strTag.Length == 1)
 
@@ -506,13 +500,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
 
 
-            DateTime nowtime = nowDateTime;
-
-            int intStd = nowtime.Hour;
-
-
-
-            strStunden = intStd.ToString();
+            strStunden = nowDateTime.Hour.ToString();
 
             if (strStunden.Length == 1)
 
@@ -526,11 +514,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
 
 
-            DateTime nowMin = nowDateTime;
-
-            int intMin = nowMin.Minute;
-
-            strMinuten = intMin.ToString();
+            strMinuten = nowDateTime.Minute.ToString();
 
 
 
@@ -866,7 +850,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             {
 
-                bool ablnbReturn;
+                bool blnReturn;
 
 
 
@@ -898,7 +882,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
 
 
-                    ablnbReturn = true;
+                    blnReturn = true;
 
                 }
 
@@ -917,11 +901,11 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
                     // Any failure in the update or the insert is logged and reported as false.
                     // Nothing is rolled back, so a failed insert after an update that matched no
                     // row leaves no header.
-                    ablnbReturn = false;
+                    blnReturn = false;
 
                 }
 
-                return ablnbReturn;
+                return blnReturn;
 
             }
 
@@ -947,13 +931,13 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
 
 
-            DataTable objdtbStammdatenFMS = SelectDRformStammdatenByMandant(p_strMandant);
+            DataTable objdtbStammdatenFMS = SelectDRfromStammdatenByMandant(p_strMandant);
 
-            DataTable objdtbStammdatenGDI = SelectDRformGDIStammdatenByMandant(p_strMandant);
+            DataTable objdtbStammdatenGDI = SelectDRfromGDIStammdatenByMandant(p_strMandant);
 
 
 
-            bool ablnbReturn = false;
+            bool blnReturn = false;
 
 
 
@@ -1277,7 +1261,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
                         // The method result is true only when every position was inserted; an
                         // earlier failure is kept, and the result stays false when there is no
                         // database.
-                        ablnbReturn = (i == 0) || ablnbReturn;
+                        blnReturn = (i == 0) || blnReturn;
 
                     }
 
@@ -1293,7 +1277,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
                         }
 
-                        ablnbReturn = false;
+                        blnReturn = false;
 
                     }
 
@@ -1303,7 +1287,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
             } // Ende der For Schleife
 
-            return ablnbReturn;
+            return blnReturn;
 
         }
 
@@ -1339,7 +1323,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
                 {
 
                     this.m_objDB.ExecuteQuery(strSQL);
-                    objdtb = ((DataSet)this.m_objDB.ResultSet).Tables[0];
+                    objdtb = this.m_objDB.ResultSet.Tables[0];
 
                 }
 

@@ -53,23 +53,23 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
                 strPort = args[7];
                 strServer = args[8];
             }
-            catch (Exception ex_0)
+            catch (Exception ex)
             {
                 if (logger != null)
-                    logger.Log(ex_0, ELogLevel.Error);
+                    logger.Log(ex, ELogLevel.Error);
             }
 
             string strMandantDB = "";
 
             try
             {
-                DataTable dtGDIStammdaten = objCZatlas.SelectDRformGDIStammdatenByMandant(strDatawarehouse);
+                DataTable dtGDIStammdaten = objCZatlas.SelectDRfromGDIStammdatenByMandant(strDatawarehouse);
                 strMandantDB = dtGDIStammdaten.Rows[0]["MANDANT_DB"].ToString();
             }
-            catch (Exception ex_1)
+            catch (Exception ex)
             {
                 if (logger != null)
-                    logger.Log(ex_1, ELogLevel.Error);
+                    logger.Log(ex, ELogLevel.Error);
             }
 
             FbConnectionStringBuilder objConnectionStringBuilder = new FbConnectionStringBuilder();
@@ -88,7 +88,7 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
             // The connection string is built before the existence check so the same settings serve
             // both CreateDatabase and the later Open; the check itself looks at MANDANT_DB from
             // the warehouse master data, not at strPath.
-            FirebirdSql.Data.FirebirdClient.FbConnection myfbConn = new FirebirdSql.Data.FirebirdClient.FbConnection(objConnectionStringBuilder.ToString());
+            FbConnection myfbConn = new FbConnection(objConnectionStringBuilder.ToString());
             // If the master-data lookup failed, strMandantDB stays empty, File.Exists returns
             // false and creation is attempted; overwrite is false, so an existing database is not
             // replaced and any resulting error is only logged.
@@ -104,37 +104,37 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
                         overwrite
                       );
                 }
-                catch (Exception ex_2)
+                catch (Exception ex)
                 {
                     if (logger != null)
-                        logger.Log(ex_2, ELogLevel.Error);
+                        logger.Log(ex, ELogLevel.Error);
                 }
             }
 
-            System.Data.DataTable dtBeleg = new System.Data.DataTable("BELEG");
-            System.Data.DataTable dtBelegPos = new System.Data.DataTable("BELEGPOS");
-            FbDataAdapter myCommand;
-            FbDataAdapter myCommandPos;
+            DataTable dtBeleg = new DataTable("BELEG");
+            DataTable dtBelegPos = new DataTable("BELEGPOS");
+            FbDataAdapter myAdapter;
+            FbDataAdapter myAdapterPos;
             try
             {
                 myfbConn.Open();
-                myCommand = new FbDataAdapter("SELECT * FROM BELEG a WHERE a.BELEGTYP = @BELEGTYP AND a.BELEGART = @BELEGART AND a.BELEGNR = @BELEGNR", myfbConn);
-                myCommand.SelectCommand.Parameters.AddWithValue("@BELEGTYP", strBelegTyp);
-                myCommand.SelectCommand.Parameters.AddWithValue("@BELEGART", strBelegArt);
-                myCommand.SelectCommand.Parameters.AddWithValue("@BELEGNR", strBelegNr);
-                myCommandPos = new FbDataAdapter("SELECT * FROM BELEGPOS a WHERE a.BELEGTYP = @BELEGTYP AND a.BELEGART = @BELEGART AND a.BELEGNR = @BELEGNR", myfbConn);
-                myCommandPos.SelectCommand.Parameters.AddWithValue("@BELEGTYP", strBelegTyp);
-                myCommandPos.SelectCommand.Parameters.AddWithValue("@BELEGART", strBelegArt);
-                myCommandPos.SelectCommand.Parameters.AddWithValue("@BELEGNR", strBelegNr);
-                myCommand.Fill(dtBeleg);
-                myCommand.Dispose();
-                myCommandPos.Fill(dtBelegPos);
-                myCommandPos.Dispose();
+                myAdapter = new FbDataAdapter("SELECT * FROM BELEG a WHERE a.BELEGTYP = @BELEGTYP AND a.BELEGART = @BELEGART AND a.BELEGNR = @BELEGNR", myfbConn);
+                myAdapter.SelectCommand.Parameters.AddWithValue("@BELEGTYP", strBelegTyp);
+                myAdapter.SelectCommand.Parameters.AddWithValue("@BELEGART", strBelegArt);
+                myAdapter.SelectCommand.Parameters.AddWithValue("@BELEGNR", strBelegNr);
+                myAdapterPos = new FbDataAdapter("SELECT * FROM BELEGPOS a WHERE a.BELEGTYP = @BELEGTYP AND a.BELEGART = @BELEGART AND a.BELEGNR = @BELEGNR", myfbConn);
+                myAdapterPos.SelectCommand.Parameters.AddWithValue("@BELEGTYP", strBelegTyp);
+                myAdapterPos.SelectCommand.Parameters.AddWithValue("@BELEGART", strBelegArt);
+                myAdapterPos.SelectCommand.Parameters.AddWithValue("@BELEGNR", strBelegNr);
+                myAdapter.Fill(dtBeleg);
+                myAdapter.Dispose();
+                myAdapterPos.Fill(dtBelegPos);
+                myAdapterPos.Dispose();
             }
-            catch (Exception ex_3)
+            catch (Exception ex)
             {
                 if (logger != null)
-                    logger.Log(ex_3, ELogLevel.Error);
+                    logger.Log(ex, ELogLevel.Error);
             }
             // Export and marking run only when the header query found a row; with zero rows, or a
             // failed query, nothing is exported and the connection is left for process exit to
@@ -169,10 +169,10 @@ namespace GARRAVIA.CS.ZATLAS.SST.GDI
 
                     myCommandUpdate.ExecuteNonQuery();
                 }
-                catch (Exception ex_4)
+                catch (Exception ex)
                 {
                     if (logger != null)
-                        logger.Log(ex_4, ELogLevel.Error);
+                        logger.Log(ex, ELogLevel.Error);
                 }
                 finally
                 {
