@@ -689,7 +689,6 @@ namespace GARRAVIA.Database
                         if (this.ConnectDB())
                         {
                             bool bolResult = this.UpdateOdbc(objCDataset);
-                            this.CloseDB();
                             return bolResult;
                         }
                         break;
@@ -697,7 +696,6 @@ namespace GARRAVIA.Database
                         if (this.ConnectDB())
                         {
                             bool bolResult = this.UpdateOledb(objCDataset);
-                            this.CloseDB();
                             return bolResult;
                         }
                         break;
@@ -715,7 +713,7 @@ namespace GARRAVIA.Database
             }
             finally
             {
-                // An exception skips the CloseDB calls above; the connection is closed here.
+                // Closes the connection on every path, also after an exception.
                 this.CloseDB();
             }
             return false;
@@ -819,7 +817,6 @@ namespace GARRAVIA.Database
                         if (this.ConnectDB())
                         {
                             bool bolResult = this.TransactionOdbc(p_arrSql);
-                            this.CloseDB();
                             return bolResult;
                         }
                         break;
@@ -827,7 +824,6 @@ namespace GARRAVIA.Database
                         if (this.ConnectDB())
                         {
                             bool bolResult = this.TransactionOledb(p_arrSql);
-                            this.CloseDB();
                             return bolResult;
                         }
                         break;
@@ -845,7 +841,7 @@ namespace GARRAVIA.Database
             }
             finally
             {
-                // An exception skips the CloseDB calls above; the connection is closed here.
+                // Closes the connection on every path, also after an exception.
                 this.CloseDB();
             }
 
